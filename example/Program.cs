@@ -51,13 +51,13 @@ public static class Program
         player.bodyLocation.melee = Child(me, "Melee", new Vector3(0, 0, 1));
         player.playerName = Child(me, "Name", new Vector3(0, 1.5f, 0)).gameObject.AddComponent<Text>();
 
-        player.weaponPrefab.shieldPrefab = Prefab<NetworkView>("JuggernautSword");
-        player.weaponPrefab.swordPrefab = Prefab<NetworkView>("BerserkerSword");
-        player.weaponPrefab.bowPrefab = Prefab<NetworkView>("Bow");
-        player.weaponPrefab.fireStaffPrefab = Prefab<NetworkView>("PyromancerStaff");
-        player.weaponPrefab.lifeStaffPrefab = Prefab<NetworkView>("WhiteMageStaff");
-        player.classModel.defaultModel = Prefab<NetworkView>("Default");
-        player.classModel.whiteMage = Prefab<NetworkView>("WhiteMage");
+        player.weaponPrefab.shieldPrefab = Prefab("JuggernautSword");
+        player.weaponPrefab.swordPrefab = Prefab("BerserkerSword");
+        player.weaponPrefab.bowPrefab = Prefab("Bow");
+        player.weaponPrefab.fireStaffPrefab = Prefab("PyromancerStaff");
+        player.weaponPrefab.lifeStaffPrefab = Prefab("WhiteMageStaff");
+        player.classModel.defaultModel = Prefab("Default");
+        player.classModel.whiteMage = Prefab("WhiteMage");
         player.attackPrefab.juggernautAuto = Prefab<BoxCollider>("JuggernautAuto");
         player.attackPrefab.berserkerAuto = Prefab<BoxCollider>("BerserkerAuto");
         player.attackPrefab.whiteMageAuto = Prefab<BoxCollider>("WhiteMageAuto");
@@ -74,11 +74,16 @@ public static class Program
         return child;
     }
 
+    static GameObject Prefab(string name)
+    {
+        return PlayerLoop.Prefab(new GameObject(name));
+    }
+
     static GameObject Prefab<T>(string name) where T : Component, new()
     {
-        GameObject prefab = new GameObject(name);
+        GameObject prefab = Prefab(name);
         prefab.AddComponent<T>();
-        return PlayerLoop.Prefab(prefab);
+        return prefab;
     }
 
     // One input line: a leading number N holds it for N steps, AXIS=value holds an axis, a bare name presses a

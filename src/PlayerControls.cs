@@ -117,6 +117,7 @@ public class PlayerControls : NetworkBehaviour
     private bool threeInput;
     private bool fourInput;
     private bool fiveInput;
+    private bool inputUsed;
 
     float leftHorizontalInput;
     float leftVerticalInput;
@@ -194,6 +195,8 @@ public class PlayerControls : NetworkBehaviour
         }
 
         rBody.velocity = transform.TransformDirection(velocity);
+        leftMouseInput = rightMouseInput = spaceInput = oneInput = twoInput = threeInput = fourInput = fiveInput = false;
+        inputUsed = true;
     }
 
     void GetInput()
@@ -202,16 +205,26 @@ public class PlayerControls : NetworkBehaviour
         leftVerticalInput = Input.GetAxis(keyboardInputSetting.WS_AXIS);
         rightHorizontalInput = Input.GetAxis(keyboardInputSetting.MOUSEHORIZONTAL_AXIS);
         rightVerticalInput = Input.GetAxis(keyboardInputSetting.MOUSEVERTICAL_AXIS);
-        leftMouseInput = Input.GetMouseButtonDown(keyboardInputSetting.LEFTMOUSE);
-        rightMouseInput = Input.GetMouseButtonDown(keyboardInputSetting.RIGHTMOUSE);
-        spaceInput = Input.GetButtonDown(keyboardInputSetting.SPACEKEY);
+        leftMouseInput |= Input.GetMouseButtonDown(keyboardInputSetting.LEFTMOUSE);
+        rightMouseInput |= Input.GetMouseButtonDown(keyboardInputSetting.RIGHTMOUSE);
+        spaceInput |= Input.GetButtonDown(keyboardInputSetting.SPACEKEY);
         zxInput = Input.GetAxis(keyboardInputSetting.ZX_AXIS);
 
-        oneInput = Input.GetButtonDown(keyboardInputSetting.ONEBUTTON);
-        twoInput = Input.GetButtonDown(keyboardInputSetting.TWOBUTTON);
-        threeInput = Input.GetButtonDown(keyboardInputSetting.THREEBUTTON);
-        fourInput = Input.GetButtonDown(keyboardInputSetting.FOURBUTTON);
-        fiveInput = Input.GetButtonDown(keyboardInputSetting.FIVEBUTTON);
+        oneInput |= Input.GetButtonDown(keyboardInputSetting.ONEBUTTON);
+        twoInput |= Input.GetButtonDown(keyboardInputSetting.TWOBUTTON);
+        threeInput |= Input.GetButtonDown(keyboardInputSetting.THREEBUTTON);
+        fourInput |= Input.GetButtonDown(keyboardInputSetting.FOURBUTTON);
+        fiveInput |= Input.GetButtonDown(keyboardInputSetting.FIVEBUTTON);
+    }
+
+    //a frame with no fixed update keeps its presses for the next one
+    void Update()
+    {
+        if(isLocalPlayer && !inputUsed)
+        {
+            GetInput();
+        }
+        inputUsed = false;
     }
 
     void Move()
@@ -694,7 +707,7 @@ public class PlayerControls : NetworkBehaviour
         {
             return;
         }
-        Network.Destroy(child.GetComponent<NetworkView>().viewID);
+        NetworkServer.Destroy(child);
     }
 
     [Client]
@@ -750,7 +763,7 @@ public class PlayerControls : NetworkBehaviour
         {
             return;
         }
-        Network.Destroy(child.GetComponent<NetworkView>().viewID);
+        NetworkServer.Destroy(child);
     }
 
     void UnModelAll()
@@ -817,7 +830,7 @@ public class PlayerControls : NetworkBehaviour
         {
             return;
         }
-        Network.Destroy(child.GetComponent<NetworkView>().viewID);
+        NetworkServer.Destroy(child);
     }
 
     [Client]
@@ -829,7 +842,7 @@ public class PlayerControls : NetworkBehaviour
         }
         UnEquipAll();
         CmdEquipBerserker(bodyLocation.rightHand.position, bodyLocation.rightHand.rotation, gameObject);
-        CmdEquipBerserker(bodyLocation.leftHand.position, bodyLocation.rightHand.rotation, gameObject);
+        CmdEquipBerserker(bodyLocation.leftHand.position, bodyLocation.leftHand.rotation, gameObject);
 
     }
 
@@ -866,8 +879,15 @@ public class PlayerControls : NetworkBehaviour
         {
             CmdUnEquipdBerserker(berserkerclone.gameObject);
         }
-        Transform berserkerclone2 = transform.Find("BerserkerSword(Clone)");
-        if (berserkerclone != null)
+        Transform berserkerclone2 = null;
+        foreach (Transform child in transform)
+        {
+            if (child != berserkerclone && child.gameObject.name == "BerserkerSword(Clone)")
+            {
+                berserkerclone2 = child;
+            }
+        }
+        if (berserkerclone2 != null)
         {
             CmdUnEquipdBerserker(berserkerclone2.gameObject);
         }
@@ -880,7 +900,7 @@ public class PlayerControls : NetworkBehaviour
         {
             return;
         }
-        Network.Destroy(child.GetComponent<NetworkView>().viewID);
+        NetworkServer.Destroy(child);
     }
 
     [Client]
@@ -936,7 +956,7 @@ public class PlayerControls : NetworkBehaviour
         {
             return;
         }
-        Network.Destroy(child.GetComponent<NetworkView>().viewID);
+        NetworkServer.Destroy(child);
     }
 
     [Client]
@@ -992,7 +1012,7 @@ public class PlayerControls : NetworkBehaviour
         {
             return;
         }
-        Network.Destroy(child.GetComponent<NetworkView>().viewID);
+        NetworkServer.Destroy(child);
     }
 
     [Client]
@@ -1052,7 +1072,7 @@ public class PlayerControls : NetworkBehaviour
         {
             return;
         }
-        Network.Destroy(child.GetComponent<NetworkView>().viewID);
+        NetworkServer.Destroy(child);
     }
 
     void UnEquipAll()

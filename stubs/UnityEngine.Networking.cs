@@ -18,6 +18,11 @@ namespace UnityEngine.Networking
         {
             spawned.Add(obj);
         }
+
+        public static void Destroy(GameObject obj)
+        {
+            Object.Destroy(obj, 0);
+        }
     }
 
     public class ClientAttribute : Attribute

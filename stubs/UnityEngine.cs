@@ -191,9 +191,10 @@ namespace UnityEngine
             return clone;
         }
 
+        // t seconds after the start of the fixed step that calls it, at the end of a step
         public static void Destroy(Object obj, float t)
         {
-            PlayerLoop.destroys.Add(new KeyValuePair<double, Object>(PlayerLoop.time + t, obj));
+            PlayerLoop.destroys.Add(new KeyValuePair<double, Object>(PlayerLoop.fixedTime + t, obj));
         }
 
         internal virtual void Kill()
@@ -392,52 +393,18 @@ namespace UnityEngine
         }
     }
 
-    public struct NetworkViewID
-    {
-        public int id;
-    }
-
-    public class NetworkView : Component
-    {
-        private static int lastID;
-
-        public NetworkViewID viewID = NewID();
-
-        private static NetworkViewID NewID()
-        {
-            NetworkViewID viewID;
-            viewID.id = ++lastID;
-            return viewID;
-        }
-
-        internal override Component CloneTo(GameObject owner)
-        {
-            NetworkView copy = (NetworkView)base.CloneTo(owner);
-            copy.viewID = NewID();
-            return copy;
-        }
-    }
-
-    public static class Network
-    {
-        // removes the object holding that view id at once
-        public static void Destroy(NetworkViewID viewID)
-        {
-            GameObject g = PlayerLoop.scene.Find(o => o.GetComponent<NetworkView>() != null && o.GetComponent<NetworkView>().viewID.id == viewID.id);
-            if (g != null)
-            {
-                g.Kill();
-            }
-        }
-    }
-
-    // The engine's player loop, at a fixed step: Start once for each behaviour, then FixedUpdate, rigidbody motion,
-    // due destroys and LateUpdate. An exception thrown by a script callback is logged and the loop goes on.
+    // The engine's player loop, a frame a step: Start once for each behaviour, then FixedUpdate and rigidbody motion
+    // for each fixed step that the frame's time has passed, Update, due destroys and LateUpdate. An exception thrown
+    // by a script callback is logged and the loop goes on.
     public static class PlayerLoop
     {
         public static List<GameObject> scene = new List<GameObject>();
         internal static List<KeyValuePair<double, Object>> destroys = new List<KeyValuePair<double, Object>>();
         internal static double time;
+        internal static double fixedTime;
+
+        // the host's frame time; by default a frame a fixed step
+        public static float frameTime = Time.deltaTime;
 
         // a new scene: nothing in it, no destroy due, no input and nothing spawned
         public static void Reset()
@@ -445,6 +412,8 @@ namespace UnityEngine
             scene.Clear();
             destroys.Clear();
             time = 0;
+            fixedTime = 0;
+            frameTime = Time.deltaTime;
             Input.axes.Clear();
             Input.buttonsDown.Clear();
             Networking.NetworkServer.spawned.Clear();
@@ -467,15 +436,22 @@ namespace UnityEngine
                     Call(behaviour, "Start");
                 }
             }
+            time += frameTime;
+            for (; fixedTime + Time.deltaTime <= time + 1e-6; fixedTime += Time.deltaTime)
+            {
+                foreach (MonoBehaviour behaviour in Live<MonoBehaviour>())
+                {
+                    Call(behaviour, "FixedUpdate");
+                }
+                foreach (Rigidbody body in Live<Rigidbody>())
+                {
+                    body.transform.position += body.velocity * Time.deltaTime;
+                }
+            }
             foreach (MonoBehaviour behaviour in Live<MonoBehaviour>())
             {
-                Call(behaviour, "FixedUpdate");
+                Call(behaviour, "Update");
             }
-            foreach (Rigidbody body in Live<Rigidbody>())
-            {
-                body.transform.position += body.velocity * Time.deltaTime;
-            }
-            time += Time.deltaTime;
             foreach (KeyValuePair<double, Object> due in destroys.Where(d => d.Key <= time + 1e-6).ToList())
             {
                 destroys.Remove(due);

@@ -81,6 +81,10 @@ public class PlayerControlsTests
         Program.Run("10");
         Near(new Vector3(0, Position.y, landed), Position);
         Near(Vector3.zero, player.GetComponent<Rigidbody>().velocity);
+        PlayerLoop.frameTime = Time.deltaTime / 2;
+        Program.Run("Space");
+        Program.Run("");
+        Assert.True(player.GetComponent<Rigidbody>().velocity.y > 0, "a press on a frame with no fixed step was lost");
     }
 
     [Fact]
