@@ -1020,9 +1020,7 @@ public class PlayerControls : NetworkBehaviour
     {
         if(!isLocalPlayer)
         {
-            {
-                return;
-            }
+            return;
         }
         UnEquipAll();
         CmdEquipWhiteMage(bodyLocation.rightHand.position, bodyLocation.rightHand.rotation, gameObject);
@@ -1054,9 +1052,7 @@ public class PlayerControls : NetworkBehaviour
     {
         if(!isLocalPlayer)
         {
-            {
-                return;
-            }
+            return;
         }
         Transform whitemageclone = transform.Find("WhiteMageStaff(Clone)");
         if (whitemageclone != null)
