@@ -877,7 +877,7 @@ public class PlayerControls : NetworkBehaviour
         Transform berserkerclone = transform.Find("BerserkerSword(Clone)");
         if (berserkerclone != null)
         {
-            CmdUnEquipdBerserker(berserkerclone.gameObject);
+            CmdUnEquipBerserker(berserkerclone.gameObject);
         }
         Transform berserkerclone2 = null;
         foreach (Transform child in transform)
@@ -889,12 +889,12 @@ public class PlayerControls : NetworkBehaviour
         }
         if (berserkerclone2 != null)
         {
-            CmdUnEquipdBerserker(berserkerclone2.gameObject);
+            CmdUnEquipBerserker(berserkerclone2.gameObject);
         }
     }
 
     [Command]
-    public void CmdUnEquipdBerserker(GameObject child)
+    public void CmdUnEquipBerserker(GameObject child)
     {
         if (!IsOwnChild(child))
         {
