@@ -353,35 +353,35 @@ public class PlayerControls : NetworkBehaviour
     }
 
     [Command]
-    void CmdAbilityAuto(string x)
+    void CmdAbilityAuto(string playerClass)
     {
-        if(x == "Juggernaut")
+        if(playerClass == "Juggernaut")
         {
             GameObject autoAttackJG = Instantiate(attackPrefab.juggernautAuto, bodyLocation.melee.position, bodyLocation.melee.rotation) as GameObject;
             NetworkServer.Spawn(autoAttackJG);
             Destroy(autoAttackJG, 0.5f);
         }
-        if(x == "Berserker")
+        if(playerClass == "Berserker")
         {
             GameObject autoAttackBZ = Instantiate(attackPrefab.berserkerAuto, bodyLocation.melee.position, bodyLocation.melee.rotation) as GameObject;
             NetworkServer.Spawn(autoAttackBZ);
             Destroy(autoAttackBZ, 0.5f);
         }
-        if(x == "Marksman")
+        if(playerClass == "Marksman")
         {
             GameObject autoAttackMR = Instantiate(attackPrefab.marksmanAuto, bodyLocation.leftHand.position, bodyLocation.leftHand.rotation) as GameObject;
             autoAttackMR.GetComponent<Rigidbody>().velocity = autoAttackMR.transform.forward * 12;
             NetworkServer.Spawn(autoAttackMR);
             Destroy(autoAttackMR, 2.0f);
         }
-        if(x == "Pyromancer")
+        if(playerClass == "Pyromancer")
         {
             GameObject autoAttackPM = Instantiate(attackPrefab.pyromancerAuto, bodyLocation.leftHand.position, bodyLocation.leftHand.rotation) as GameObject;
             autoAttackPM.GetComponent<Rigidbody>().velocity = autoAttackPM.transform.forward * 12;
             NetworkServer.Spawn(autoAttackPM);
             Destroy(autoAttackPM, 2.0f);
         }
-        if(x == "WhiteMage")
+        if(playerClass == "WhiteMage")
         {
             GameObject autoAttackWM = Instantiate(attackPrefab.whiteMageAuto, bodyLocation.melee.position, bodyLocation.melee.rotation) as GameObject;
             NetworkServer.Spawn(autoAttackWM);
@@ -415,25 +415,25 @@ public class PlayerControls : NetworkBehaviour
     }
 
     [Command]
-    void CmdAbilityOne(string x)
+    void CmdAbilityOne(string playerClass)
     {
-        if(x == "Juggernaut")
+        if(playerClass == "Juggernaut")
         {
 
         }
-        if(x == "Berserker")
+        if(playerClass == "Berserker")
         {
 
         }
-        if(x == "Marksman")
+        if(playerClass == "Marksman")
         {
 
         }
-        if(x == "Pyromancer")
+        if(playerClass == "Pyromancer")
         {
 
         }
-        if(x == "WhiteMage")
+        if(playerClass == "WhiteMage")
         {
             GameObject spell = Instantiate(attackPrefab.whiteMageOne, bodyLocation.leftHand.position, bodyLocation.leftHand.rotation) as GameObject;
             spell.GetComponent<Rigidbody>().velocity = spell.transform.forward * 12;
@@ -467,25 +467,25 @@ public class PlayerControls : NetworkBehaviour
     }
 
     [Command]
-    void CmdAbilityTwo(string x)
+    void CmdAbilityTwo(string playerClass)
     {
-        if(x == "Juggernaut")
+        if(playerClass == "Juggernaut")
         {
 
         }
-        if(x == "Berserker")
+        if(playerClass == "Berserker")
         {
 
         }
-        if(x == "Marksman")
+        if(playerClass == "Marksman")
         {
 
         }
-        if(x == "Pyromancer")
+        if(playerClass == "Pyromancer")
         {
 
         }
-        if(x == "WhiteMage")
+        if(playerClass == "WhiteMage")
         {
 
         }
@@ -516,25 +516,25 @@ public class PlayerControls : NetworkBehaviour
     }
 
     [Command]
-    void CmdAbilityThree(string x)
+    void CmdAbilityThree(string playerClass)
     {
-        if(x == "Juggernaut")
+        if(playerClass == "Juggernaut")
         {
 
         }
-        if(x == "Berserker")
+        if(playerClass == "Berserker")
         {
 
         }
-        if(x == "Marksman")
+        if(playerClass == "Marksman")
         {
 
         }
-        if(x == "Pyromancer")
+        if(playerClass == "Pyromancer")
         {
 
         }
-        if(x == "WhiteMage")
+        if(playerClass == "WhiteMage")
         {
 
         }
@@ -565,25 +565,25 @@ public class PlayerControls : NetworkBehaviour
     }
 
     [Command]
-    void CmdAbilityFour(string x)
+    void CmdAbilityFour(string playerClass)
     {
-        if(x == "Juggernaut")
+        if(playerClass == "Juggernaut")
         {
 
         }
-        if(x == "Berserker")
+        if(playerClass == "Berserker")
         {
 
         }
-        if(x == "Marksman")
+        if(playerClass == "Marksman")
         {
 
         }
-        if(x == "Pyromancer")
+        if(playerClass == "Pyromancer")
         {
 
         }
-        if(x == "WhiteMage")
+        if(playerClass == "WhiteMage")
         {
 
         }
@@ -614,25 +614,25 @@ public class PlayerControls : NetworkBehaviour
     }
 
     [Command]
-    void CmdAbilityFive(string x)
+    void CmdAbilityFive(string playerClass)
     {
-        if(x == "Juggernaut")
+        if(playerClass == "Juggernaut")
         {
 
         }
-        if(x == "Berserker")
+        if(playerClass == "Berserker")
         {
 
         }
-        if(x == "Marksman")
+        if(playerClass == "Marksman")
         {
 
         }
-        if(x == "Pyromancer")
+        if(playerClass == "Pyromancer")
         {
 
         }
-        if(x == "WhiteMage")
+        if(playerClass == "WhiteMage")
         {
 
         }
